@@ -31,5 +31,8 @@ check "timer tick: updates, cancels, adds, takes the new interval" 'wait_log $T/
     [ "$(accounts $PA | cut -d"|" -f1,2,10,11 | tr "\n" " ")" = "ABB01|Abbey Ltd|0|1 BRO02|Brook Farm|1|2 EAS05|East Mill|0|1 " ] &&
     grep -q "Interval is 2 minutes" $T/a/adapter.log'
 
+for signal in USR1 USR2 TERM; do kill -$signal "$(cat "$T/a/service.lock")"; sleep 2; done
+check "pause, continue and stop" 'wait_log $T/a "Processing paaused..." && wait_log $T/a "Processing Continued..." && wait_log $T/a "Processing Stopped..."'
+
 echo "$passed passed, $failed failed"
 [ "$failed" = 0 ]

@@ -31,6 +31,7 @@ namespace MSCRMSageL50Adapter
         {
             components = new System.ComponentModel.Container();
             this.ServiceName = "Microsoft CRM Sage L50 Adapter";
+            this.CanPauseAndContinue = true;
         }
 
         #endregion
