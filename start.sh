@@ -4,8 +4,8 @@
 set -e
 cd "$(dirname "$0")"
 D=$(realpath -m "${1:-run}") PORT=${2:-5555}
-dotnet build -nologo -v q 002_MSCRMSageL50Adapter/src/MSCRMSageL50Adapter > /dev/null
-mkdir -p "$D" && cp 002_MSCRMSageL50Adapter/src/MSCRMSageL50Adapter/bin/Debug/net48/* "$D"
+dotnet build -nologo -v q src/MSCRMSageL50Adapter > /dev/null
+mkdir -p "$D" && cp src/MSCRMSageL50Adapter/bin/Debug/net48/* "$D"
 sed -i "s/localhost:5555/localhost:$PORT/" "$D/MSCRMSageL50Adapter.exe.config"
 rm -f "$D/sage.db" && sqlite3 "$D/sage.db" < stubs/sage.sql
 [ -n "$NO_CRM" ] || { python3 stubs/crm.py "$PORT" > "$D/crm.log" 2>&1 & echo $! > "$D/crm.pid"; }
