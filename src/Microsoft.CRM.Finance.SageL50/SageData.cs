@@ -14,10 +14,8 @@ namespace Microsoft.CRM.Finance.SageL50
 
 			OdbcConnection conn = new OdbcConnection(sageConnectionString);
 
-			string sql = "";
-			sql = "SELECT customers.* FROM SALES_LEDGER customers where STATUS_NUMBER=0";
+			string sql = "SELECT customers.* FROM SALES_LEDGER customers where STATUS_NUMBER=0";
 
-			OdbcCommand cmd = new OdbcCommand(sql, conn);
 			OdbcDataAdapter da = new OdbcDataAdapter(sql, conn);
 
 			DataSet ds = new DataSet("SageL50");
