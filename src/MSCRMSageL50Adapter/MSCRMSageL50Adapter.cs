@@ -31,7 +31,7 @@ namespace MSCRMSageL50Adapter
                 //retrieve additions, updates and cancellations from sage
                 DataSet ds = SageData.Retrieve();
 
-                //update CRM with additions, updates additions and cancellations
+                //update CRM with additions, updates and cancellations
                 CRMProcessor.UpdateCRM(ds);
 
                 CrmUtility.WriteToLog("Successfully Completed CRM Sage Integration");
@@ -106,7 +106,7 @@ namespace MSCRMSageL50Adapter
                 //retrieve additions, updates and cancellations from sage
                 DataSet ds = SageData.Retrieve();
 
-                //update CRM with additions, updates additions and cancellations
+                //update CRM with additions, updates and cancellations
                 CRMProcessor.UpdateCRM(ds);
 
                 CrmUtility.WriteToLog("Successfully Completed CRM Sage Integration");
